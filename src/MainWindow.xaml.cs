@@ -158,8 +158,9 @@ public partial class MainWindow : Window
 
     private void Run(Action action)
     {
-        // "Completed." is shown only when the action left the status blank. Any exception clears
-        // the output and reports its message instead.
+        // The status is cleared first, so "Completed." is shown only when this action left it
+        // blank. Any exception clears the output and reports its message instead.
+        StatusText.Text = "";
         try { action(); if (string.IsNullOrWhiteSpace(StatusText.Text)) StatusText.Text = "Completed."; }
         catch (Exception ex) { OutputBox.Text = ""; StatusText.Text = "Error: " + ex.Message; }
     }
