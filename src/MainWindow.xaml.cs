@@ -7,7 +7,6 @@ using System.Text.Json;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Xml.Linq;
 
@@ -99,13 +98,13 @@ public partial class MainWindow : Window
                 AddChoice("mode", "Operation", "Encode text", "Decode Base64");
                 // Invalid Base64 throws, and Run reports the error. Decoded bytes that are not
                 // valid UTF-8 become replacement characters.
-                AddAction("Run", () => { var value = Get("base64"); OutputBox.Text = ((Selector)_choices["mode"]).SelectedIndex == 0 ? Convert.ToBase64String(Encoding.UTF8.GetBytes(value)) : Encoding.UTF8.GetString(Convert.FromBase64String(value)); });
+                AddAction("Run", () => { var value = Get("base64"); OutputBox.Text = _choices["mode"].SelectedIndex == 0 ? Convert.ToBase64String(Encoding.UTF8.GetBytes(value)) : Encoding.UTF8.GetString(Convert.FromBase64String(value)); });
                 break;
             case "Hash Generator":
                 AddInput("hashtext", "Text to hash", 120);
                 AddChoice("algorithm", "Algorithm", "SHA256", "SHA512");
                 // The output is lowercase hex: 64 characters for SHA-256 and 128 for SHA-512.
-                AddAction("Generate hash", () => { var bytes = Encoding.UTF8.GetBytes(Get("hashtext")); var hash = ((Selector)_choices["algorithm"]).SelectedIndex == 0 ? SHA256.HashData(bytes) : SHA512.HashData(bytes); OutputBox.Text = Convert.ToHexString(hash).ToLowerInvariant(); });
+                AddAction("Generate hash", () => { var bytes = Encoding.UTF8.GetBytes(Get("hashtext")); var hash = _choices["algorithm"].SelectedIndex == 0 ? SHA256.HashData(bytes) : SHA512.HashData(bytes); OutputBox.Text = Convert.ToHexString(hash).ToLowerInvariant(); });
                 break;
             case "Cron Helper":
                 AddInput("cron", "Cron expression (minute hour day month weekday)", 50, "*/15 9-17 * * 1-5");
@@ -229,14 +228,14 @@ public partial class MainWindow : Window
     {
         if (!int.TryParse(Get("count"), out var count) || count is < 1 or > 500) throw new ArgumentException("Enter a count from 1 to 500.");
         // The index order must match the choice order given in BuildTool: D, N, B, P.
-        var format = ((Selector)_choices["format"]).SelectedIndex switch { 1 => "N", 2 => "B", 3 => "P", _ => "D" };
+        var format = _choices["format"].SelectedIndex switch { 1 => "N", 2 => "B", 3 => "P", _ => "D" };
         OutputBox.Text = string.Join(Environment.NewLine, Enumerable.Range(0, count).Select(_ => Guid.NewGuid().ToString(format)));
     }
 
     private void TestRegex()
     {
         // Only one option applies at a time. The choices are not combined.
-        RegexOptions options = ((Selector)_choices["options"]).SelectedIndex switch
+        RegexOptions options = _choices["options"].SelectedIndex switch
         {
             1 => RegexOptions.IgnoreCase,
             2 => RegexOptions.Multiline,
@@ -266,11 +265,11 @@ public partial class MainWindow : Window
         string path = Get("filepath");
         if (!System.IO.File.Exists(path)) throw new System.IO.FileNotFoundException("Select an existing file.");
         using var stream = System.IO.File.OpenRead(path);
-        string hash = ((Selector)_choices["filealgo"]).SelectedIndex == 0
+        string hash = _choices["filealgo"].SelectedIndex == 0
             ? Convert.ToHexString(SHA256.HashData(stream)).ToLowerInvariant()
             : Convert.ToHexString(SHA512.HashData(stream)).ToLowerInvariant();
         string expected = Get("expected").Trim();
-        OutputBox.Text = $"File: {path}\nAlgorithm: {((Selector)_choices["filealgo"]).SelectedItem}\nChecksum: {hash}";
+        OutputBox.Text = $"File: {path}\nAlgorithm: {_choices["filealgo"].SelectedItem}\nChecksum: {hash}";
         if (!string.IsNullOrWhiteSpace(expected))
         {
             // Ignoring case lets a pasted uppercase checksum match the lowercase hex computed
